@@ -60,6 +60,7 @@ public class GameController : MonoBehaviour
         if(scene.name == "Tutorial")
         {
             isTutorial = true;
+            PlayerPrefs.SetInt("tutorial", 1);
         }
 
         // Until "tutorial" is set to a non-zero value, starting the main scene redirects to scene

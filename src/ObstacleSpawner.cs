@@ -297,8 +297,6 @@ public class ObstacleSpawner : MonoBehaviour {
 		//Keep doing stuff until we stop looking
 		while(safety < 100)
 		{
-			//Safety check up one
-			safety ++;
 			//Get a new position
             position = new Vector2(Random.Range(boxSize.x /-2, boxSize.x /2), Random.Range(boxSize.y /-2, boxSize.y /2));
 
@@ -320,10 +318,12 @@ public class ObstacleSpawner : MonoBehaviour {
 			{
 				break;
 			}
+
+			//Safety check up one
+			safety ++;
 		}
 		
-		// safety reaches 100 only when no attempt passed, since a successful break leaves it at
-		// most 100 only if found on the last try... in that case the position is still discarded.
+		// safety reaches 100 only when none of the 100 tries found a free spot.
 		if(safety < 100)
 		{
 			return position;
