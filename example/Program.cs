@@ -54,7 +54,7 @@ public static class Scenes
         Ice = Make("Ice", null, 0, 0, "Ice");
         Sprite(Ice, "Ice");
         CircleCollider2D iceCollider = Ice.AddComponent<CircleCollider2D>();
-        iceCollider.radius = 11;
+        iceCollider.radius = 12.5f;
         iceCollider.isTrigger = true;
         GameObject outline = Make("IceOutline", null, 0, 0);
         SpriteRenderer outlineRenderer = Sprite(outline, "IceOutline");
@@ -165,8 +165,8 @@ public static class Scenes
         car.transform.position = new Vector3(-5, -5, -1);
         Rigidbody2D rb = car.AddComponent<Rigidbody2D>();
         rb.mass = 1;
-        rb.drag = 2;
-        rb.angularDrag = 5;
+        rb.drag = 2.5f;
+        rb.angularDrag = 6;
         car.AddComponent<PolygonCollider2D>().points = new[]
         {
             new Vector2(-0.35f, -0.6f), new Vector2(0.35f, -0.6f), new Vector2(0.35f, 0.4f),
@@ -179,9 +179,9 @@ public static class Scenes
         Sprite(shadow, "CarShadow");
         GameObject slide = Make("SlideSound", car, 0, 0);
         Car = car.AddComponent<CarMovement>();
-        Car.acceleration = 14;
-        Car.steering = 500;
-        Car.steeringAcceleration = 20;
+        Car.acceleration = 15;
+        Car.steering = 720;
+        Car.steeringAcceleration = 15;
         Car.driftForceCf = 1;
         Car.driftForceAcceleration = 10;
         Car.shadow = shadow.transform;
@@ -231,7 +231,7 @@ public static class Scenes
     {
         GameObject root = Figure("TrafficConeDonut", "DonutArrow", Vector2.zero);
         TrafficConeDonut donut = root.AddComponent<TrafficConeDonut>();
-        donut.taskRadius = 6;
+        donut.taskRadius = 5;
         donut.disToTaskpoint = 1.5f;
         return Prefab(root);
     }
@@ -240,7 +240,7 @@ public static class Scenes
     {
         GameObject root = Figure("TrafficConeHalfCircle", "HalfCircleArrow", Vector2.zero);
         TrafficConeHalfCircle halfCircle = root.AddComponent<TrafficConeHalfCircle>();
-        halfCircle.taskRadius = 6;
+        halfCircle.taskRadius = 5;
         halfCircle.disToTaskpoint = 1.5f;
         return Prefab(root);
     }

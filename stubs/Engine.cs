@@ -153,7 +153,7 @@ namespace UnityEngine
             inFrame = true;
             Time.time += frameTime;
             Dispatch(null);
-            while (physicsTime + fixedTime <= Time.time)
+            while (physicsTime <= Time.time)
             {
                 physicsTime += fixedTime;
                 Dispatch("FixedUpdate");

@@ -29,7 +29,8 @@ namespace UnityEngine
 {
     public static class Social
     {
-        public static ISocialPlatform Active;
+        /// <summary>Until a platform is activated, one that nobody has signed in to.</summary>
+        public static ISocialPlatform Active = new GooglePlayGames.PlayGamesPlatform();
 
         public static ILocalUser localUser => Active.localUser;
 
