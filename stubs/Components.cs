@@ -58,11 +58,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public float volume = 1;
-        public bool isPlaying;
 
         public void Play()
         {
-            isPlaying = true;
         }
     }
 
