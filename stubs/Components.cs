@@ -256,15 +256,7 @@ namespace UnityEngine.SceneManagement
             {
                 var (name, build) = scenes[pending];
                 pending = -1;
-                foreach (GameObject go in Engine.objects.ToList())
-                {
-                    go.destroyed = true;
-                    go.components.ForEach(c => c.destroyed = true);
-                }
-                Engine.objects.Clear();
-                Engine.coroutines.Clear();
-                Engine.destroys.Clear();
-                Physics2D.touching.Clear();
+                Engine.Clear();
                 active = name;
                 Engine.building = true;
                 build();

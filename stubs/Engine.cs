@@ -33,10 +33,7 @@ namespace UnityEngine
         /// <summary>Empties the scene and sets time, input and randomness back to a program's start.</summary>
         public static void Reset()
         {
-            objects.Clear();
-            coroutines.Clear();
-            destroys.Clear();
-            Physics2D.touching.Clear();
+            Clear();
             Time.time = 0;
             physicsTime = 0;
             Random.InitState(0);
@@ -44,6 +41,15 @@ namespace UnityEngine
             Input.keysDown.Clear();
             Application.quitRequested = false;
             SceneManager.pending = -1;
+        }
+
+        /// <summary>Destroys the whole scene at once, with what is waiting to run in it.</summary>
+        internal static void Clear()
+        {
+            objects.ToList().ForEach(DestroyNow);
+            coroutines.Clear();
+            destroys.Clear();
+            Physics2D.touching.Clear();
         }
 
         /// <summary>Takes a built hierarchy out of the scene, to serve as a prefab for Instantiate.</summary>
