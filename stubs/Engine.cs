@@ -120,7 +120,7 @@ namespace UnityEngine
         /// <summary>Sends a message, such as OnApplicationPause, to every script of the scene.</summary>
         public static void SendMessageToAll(string name, object arg)
         {
-            foreach (MonoBehaviour b in Live().SelectMany(go => go.components).OfType<MonoBehaviour>().ToList())
+            foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>())
             {
                 Call(b, name, arg);
             }
@@ -128,7 +128,7 @@ namespace UnityEngine
 
         static void Dispatch(string name)
         {
-            foreach (MonoBehaviour b in Live().SelectMany(go => go.components).OfType<MonoBehaviour>().ToList())
+            foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>())
             {
                 if (b && b.enabled && b.gameObject.activeInHierarchy)
                 {
