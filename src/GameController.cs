@@ -209,15 +209,13 @@ public class GameController : MonoBehaviour
 
     IEnumerator ShowInterstitial()
     {
-        // Waits without limit until the ad has loaded; the scene reloads only after that.
-        while(!interstitial.IsLoaded())
+        // An ad that hasn't loaded is skipped, so the scene always reloads.
+        if(interstitial.IsLoaded())
         {
-            yield return null;
+            interstitial.Show();
+
+            yield return new WaitForSeconds(.3f);
         }
-
-        interstitial.Show();
-
-        yield return new WaitForSeconds(.3f);
 
         SceneManager.LoadScene(0);
     }

@@ -212,9 +212,9 @@ public class GameUI : MonoBehaviour
 
     void BackKeyEvent()
     {
-        // The back key does nothing while a round is running; otherwise it closes settings first,
-        // else toggles the exit prompt.
-        if (!gameController.gameStarted)
+        // The back key does nothing while a round is running; otherwise (also once it has ended) it
+        // closes settings first, else toggles the exit prompt.
+        if (!gameController.gameStarted || gameEnded)
         {
             if (!settingsScreen.activeSelf)
             {

@@ -200,10 +200,11 @@ public class SmallFish : MonoBehaviour {
 						newLeader.isLeader = true;
 
 						//loop through people who want to leave to form a new group
-						for(int i = 0; i < listOfFollowers.ToArray().Length/2; i++)
+						for(int i = listOfFollowers.ToArray().Length/2 - 1; i >= 0; i--)
 						{
 							//Give them the new leader
 							listOfFollowers[i].myLeader = newLeader;
+							newLeader.listOfFollowers.Add(listOfFollowers[i]);
 							//Remove it from our followers
 							listOfFollowers.Remove(listOfFollowers[i]);
 						}
@@ -262,7 +263,7 @@ public class SmallFish : MonoBehaviour {
 
 		//Add a random
 		int randomNumber = Random.Range(0, (int)(chanceToAcceptLeadership * divide + divideByNumberOfFollowers));
-		if(randomNumber == 0 && requester != this)
+		if(randomNumber == 0 && requester != this && requester != myLeader)
 		{
 			//If we're not a follower, we're a leader!
 			if(myLeader == null)
@@ -291,6 +292,11 @@ public class SmallFish : MonoBehaviour {
 	{
 		if(acceptance == true)
 		{
+			//Leave our old leader's list; if we asked it again, it has listed us twice
+			if(myLeader != null)
+			{
+				myLeader.listOfFollowers.Remove(this);
+			}
 			//Ok, we have a new mother/father/paddy/leader... uhh, whatever...
 			myLeader = newLeader;
 			//But if we were a leader
@@ -302,6 +308,7 @@ public class SmallFish : MonoBehaviour {
 					// When a leader joins another group its followers move straight to the new
 					// leader.
 					follower.myLeader = newLeader;
+					newLeader.listOfFollowers.Add(follower);
 				}
 
 				//Clear our list

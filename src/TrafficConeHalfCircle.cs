@@ -37,7 +37,7 @@ public class TrafficConeHalfCircle : MonoBehaviour
 			if(child.gameObject.name == "FlagPole")
 			{
 				child.eulerAngles = Vector3.zero;
-				child.localScale = new Vector3(child.localScale.x * inversed, child.localScale.y);
+				child.localScale = new Vector3(child.localScale.x * inversed, child.localScale.y, child.localScale.z);
 			}
 		}
 	}

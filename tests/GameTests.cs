@@ -351,6 +351,14 @@ public class GameTests
         Host.Command("wait 20");
         Assert.NotSame(before, Controller);
         Assert.Equal(0, PlayerPrefs.GetInt("adIndex"));
+
+        // An ad that never loads is skipped, and the game still reloads.
+        before = Controller;
+        before.addCounter = 1;
+        typeof(GameController).GetField("interstitial", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(before, new GoogleMobileAds.Api.InterstitialAd("YOUR_AD_UNIT_ID"));
+        Host.Command("restart");
+        Host.Command("wait 20");
+        Assert.NotSame(before, Controller);
     }
 
     [Fact]
@@ -460,11 +468,30 @@ public class GameTests
         Vector3 start = handler.allSmallFish[0].transform.position;
         Assert.Equal(1, handler.transform.Cast<Transform>().Count(t => t.name == "Whale(Clone)"));
 
+        // A leader that asks to follow its own follower is turned down.
+        SmallFish leader = handler.allSmallFish[0], follower = handler.allSmallFish[1];
+        leader.chanceToAcceptLeadership = follower.chanceToAcceptLeadership = 0;
+        leader.RequestFollow(follower, follower.AnswerCallback);
+        follower.RequestFollow(leader, leader.AnswerCallback);
+        Assert.True(leader.isLeader);
+        Assert.Equal(new[] { follower }, leader.listOfFollowers);
+
         Host.Command("wait 2400");
         Assert.NotEqual(start, handler.allSmallFish[0].transform.position);
         Assert.Contains(handler.allSmallFish, fish => fish.isLeader && fish.listOfFollowers.Count > 0);
-        Assert.Contains("groups splitted", output.ToString());
         Assert.Equal(2, handler.transform.Cast<Transform>().Count(t => t.name == "Whale(Clone)"));
+
+        // Each fish is listed once by its own leader, and by no other; nobody leads itself.
+        Host.Command("wait 1200");
+        Assert.Contains("groups splitted", output.ToString());
+        FieldInfo leaderField = typeof(SmallFish).GetField("myLeader", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (SmallFish fish in handler.allSmallFish)
+        {
+            SmallFish fishLeader = (SmallFish)leaderField.GetValue(fish);
+            Assert.NotSame(fish, fishLeader);
+            Assert.Equal(fishLeader == null ? 0 : 1, handler.allSmallFish.Sum(other => other.listOfFollowers.Count(f => f == fish)));
+            Assert.All(fish.listOfFollowers, follower => Assert.Same(fish, leaderField.GetValue(follower)));
+        }
     }
 
     [Fact]
