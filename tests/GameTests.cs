@@ -490,7 +490,7 @@ public class GameTests
             SmallFish fishLeader = (SmallFish)leaderField.GetValue(fish);
             Assert.NotSame(fish, fishLeader);
             Assert.Equal(fishLeader == null ? 0 : 1, handler.allSmallFish.Sum(other => other.listOfFollowers.Count(f => f == fish)));
-            Assert.All(fish.listOfFollowers, follower => Assert.Same(fish, leaderField.GetValue(follower)));
+            Assert.All(fish.listOfFollowers, listed => Assert.Same(fish, leaderField.GetValue(listed)));
         }
     }
 
