@@ -202,11 +202,9 @@ public class ObstacleSpawner : MonoBehaviour {
 
             if (center != Vector3.zero)
                 // Calculate the cone heading
-                // 57.29578f => 360 / (3.14159265 * 2)
             {
-                // 57.29578 converts radians to degrees; subtracting 80 to 100 degrees turns the
-                // half circle roughly side-on to the centre.
-                float euler = Mathf.Atan2(center.y, center.x) * 57.29578f - Random.Range(80, 100);
+                // Subtracting 80 to 100 degrees turns the half circle roughly side-on to the centre.
+                float euler = Mathf.Atan2(center.y, center.x) * Mathf.Rad2Deg - Random.Range(80, 100);
 
                 // Apply the turn
                 obstaclePole.transform.eulerAngles = new Vector3(0, 0, euler);

@@ -70,8 +70,7 @@ public class SmallFish : MonoBehaviour {
 			Vector3 center = moveCoord - transform.position;
 
 			// Calculate the cone heading
-			// 57.29578f => 360 / (3.14159265 * 2)
-			float euler = Mathf.Atan2(center.y, center.x) * 57.29578f - 90;
+			float euler = Mathf.Atan2(center.y, center.x) * Mathf.Rad2Deg - 90;
 
 			// Apply the turn
 			transform.eulerAngles = new Vector3(0, 0, Mathf.LerpAngle(transform.eulerAngles.z, euler, Time.deltaTime));

@@ -55,10 +55,9 @@ public class TrafficConeDonut : MonoBehaviour
 
 			if (center != Vector3.zero)
 			// Calculate the cone heading
-			// 57.29578f => 360 / (3.14159265 * 2)
 			{
 				// negative value atan
-				angleToCar = -Mathf.Atan2(center.y, center.x) * 57.29578f +90;
+				angleToCar = -Mathf.Atan2(center.y, center.x) * Mathf.Rad2Deg +90;
 			}
 
 		}
@@ -137,9 +136,8 @@ public class TrafficConeDonut : MonoBehaviour
 	Vector3 AngleToVector(float angle, bool inverse)
 	{
 		angle += angleToCar;
-		// 0.0174532924 converts degrees to radians; with sin for x and cos for y, 0 degrees points
-		// along +y.
-		angle *= 0.0174532924f;
+		// With sin for x and cos for y, 0 degrees points along +y.
+		angle *= Mathf.Deg2Rad;
 		Vector3 coordinates = new Vector3(Mathf.Sin(angle), Mathf.Cos(angle), 0);
 		if(inverse)
 		{
