@@ -53,7 +53,7 @@ public class FishHandler : MonoBehaviour
         {
             Vector3 spawnPos = new Vector3(Random.Range(-borderSize.x, borderSize.x), Random.Range(-borderSize.y, borderSize.y), 0);
 
-            GameObject newFish = Instantiate(smallFish, spawnPos, Quaternion.identity, this.transform) as GameObject;
+            GameObject newFish = Instantiate(smallFish, spawnPos, Quaternion.identity, this.transform);
 
             newFish.name = "SmallFish " + i;
 

@@ -110,7 +110,7 @@ public class GameUI : MonoBehaviour
     {
         // Each new score is a clone of the current one that grows in while the old one grows and
         // fades out, then replaces it.
-        GameObject newScoreShower = Instantiate(currentScoreShower, this.transform) as GameObject;
+        GameObject newScoreShower = Instantiate(currentScoreShower, this.transform);
 
         ReadjustScoreShower(newScoreShower.transform);
 

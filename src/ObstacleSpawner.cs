@@ -81,7 +81,7 @@ public class ObstacleSpawner : MonoBehaviour {
 				// at least obstacleDistance away from the car.
 				if(distanceToPlayer > Mathf.Pow(obstacleDistance, 2))
 				{
-                    GameObject obstaclePole = Instantiate(jumpFish, extraObstacles[randomIndex].transform.position, Quaternion.Euler(0, 0, randomAngle), transform) as GameObject;
+                    GameObject obstaclePole = Instantiate(jumpFish, extraObstacles[randomIndex].transform.position, Quaternion.Euler(0, 0, randomAngle), transform);
                     Destroy(obstaclePole, 7.5f);
 				}
 			}
@@ -100,7 +100,7 @@ public class ObstacleSpawner : MonoBehaviour {
 		// on screen.
 		spawnPosition = new Vector3(Mathf.Clamp(spawnPosition.x, -4f, 3.76f), Mathf.Clamp(spawnPosition.y, -8.11f, 9.36f), 0);
 		obstacle.transform.parent.GetComponent<ObstaclePole>().DestroyObstacle();
-		GameObject icePiece = Instantiate(shatteredIce, spawnPosition, Quaternion.identity) as GameObject;
+		GameObject icePiece = Instantiate(shatteredIce, spawnPosition, Quaternion.identity);
 		icePiece.transform.parent = transform;
 	}
 
@@ -165,7 +165,7 @@ public class ObstacleSpawner : MonoBehaviour {
             Vector3 spawnPosition = new Vector3(position.x, position.y, -1);
 
             // spawn
-            GameObject obstaclePole = Instantiate(trafficConeDonut, spawnPosition, Quaternion.Euler(new Vector3(0, 0, Random.Range(0, 360)))) as GameObject;
+            GameObject obstaclePole = Instantiate(trafficConeDonut, spawnPosition, Quaternion.Euler(new Vector3(0, 0, Random.Range(0, 360))));
             obstaclePole.transform.parent = transform;
             // Half of the donuts are mirrored by negating x scale; Inverse passes the same sign so
             // the task points follow the mirror.
@@ -195,7 +195,7 @@ public class ObstacleSpawner : MonoBehaviour {
             Vector3 spawnPosition = new Vector3(position.x, position.y, -1);
 
             // spawn
-            GameObject obstaclePole = Instantiate(trafficConeHalfCircle, spawnPosition, Quaternion.identity) as GameObject;
+            GameObject obstaclePole = Instantiate(trafficConeHalfCircle, spawnPosition, Quaternion.identity);
             obstaclePole.transform.parent = transform;
             // Points from the figure towards the world origin.
             Vector3 center = Vector3.zero - obstaclePole.transform.position;
@@ -233,7 +233,7 @@ public class ObstacleSpawner : MonoBehaviour {
             Vector3 spawnPosition = new Vector3(position.x, position.y, -1);
 
             // spawn
-            GameObject obstaclePole = Instantiate(trafficConeGate, spawnPosition, Quaternion.Euler(new Vector3(0, 0, Random.Range(0, 360)))) as GameObject;
+            GameObject obstaclePole = Instantiate(trafficConeGate, spawnPosition, Quaternion.Euler(new Vector3(0, 0, Random.Range(0, 360))));
             obstaclePole.transform.parent = transform;
             obstaclePole.GetComponent<TrafficConeGate>().OnTaskDone += SpawnObstacles;
 
@@ -251,7 +251,7 @@ public class ObstacleSpawner : MonoBehaviour {
             Vector3 spawnPosition = new Vector3(position.x, position.y, 0);
 
             // spawn
-            GameObject obstaclePole = Instantiate(HoleInIce, spawnPosition, Quaternion.identity) as GameObject;
+            GameObject obstaclePole = Instantiate(HoleInIce, spawnPosition, Quaternion.identity);
             obstaclePole.transform.parent = transform;
 		}	
 	}

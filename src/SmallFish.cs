@@ -156,7 +156,7 @@ public class SmallFish : MonoBehaviour {
 				myLeader.listOfFollowers.Remove(this);
 
 				//If there are no followers left
-				if(myLeader.listOfFollowers.ToArray().Length == 0)
+				if(myLeader.listOfFollowers.Count == 0)
 				{
 					//the old leader isn't a leader anymore.
 					myLeader.isLeader = false;
@@ -173,16 +173,16 @@ public class SmallFish : MonoBehaviour {
 		if(isLeader)
 		{
 			//We don't want any small explotions
-			if(listOfFollowers.ToArray().Length > 5)
+			if(listOfFollowers.Count > 5)
 			{
 				//Make sure we don't have to many followers
-				int randomIndex = Random.Range(0, maxNumberOfFollowers - listOfFollowers.ToArray().Length);
+				int randomIndex = Random.Range(0, maxNumberOfFollowers - listOfFollowers.Count);
 
 				//If we should, lets split the group
 				if(randomIndex == 0)
 				{
 					//Find a random follower
-					int randomFollowerIndex = Random.Range(0, listOfFollowers.ToArray().Length);
+					int randomFollowerIndex = Random.Range(0, listOfFollowers.Count);
 
 					//If it exists
 					if(listOfFollowers[randomFollowerIndex])
@@ -199,7 +199,7 @@ public class SmallFish : MonoBehaviour {
 						newLeader.isLeader = true;
 
 						//loop through people who want to leave to form a new group
-						for(int i = listOfFollowers.ToArray().Length/2 - 1; i >= 0; i--)
+						for(int i = listOfFollowers.Count/2 - 1; i >= 0; i--)
 						{
 							//Give them the new leader
 							listOfFollowers[i].myLeader = newLeader;
@@ -235,7 +235,7 @@ public class SmallFish : MonoBehaviour {
 		if(randomIndex == 0)
 		{
 			//Find a random leader
-			int randomLeaderIndex = Random.Range(0, fishHandler.allSmallFish.ToArray().Length);
+			int randomLeaderIndex = Random.Range(0, fishHandler.allSmallFish.Count);
 
 			//Make sure we don't request a new leader from myself
 			if(fishHandler.allSmallFish[randomLeaderIndex] != this)
@@ -258,10 +258,10 @@ public class SmallFish : MonoBehaviour {
 		}
 
 		//We want more followers if their is a big explosion
-		int divideByNumberOfFollowers = (listOfFollowers.ToArray().Length);
+		int divideByNumberOfFollowers = listOfFollowers.Count;
 
 		//Add a random
-		int randomNumber = Random.Range(0, (int)(chanceToAcceptLeadership * divide + divideByNumberOfFollowers));
+		int randomNumber = Random.Range(0, chanceToAcceptLeadership * divide + divideByNumberOfFollowers);
 		if(randomNumber == 0 && requester != this && requester != myLeader)
 		{
 			//If we're not a follower, we're a leader!
