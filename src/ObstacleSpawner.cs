@@ -81,8 +81,8 @@ public class ObstacleSpawner : MonoBehaviour {
 				// at least obstacleDistance away from the car.
 				if(distanceToPlayer > Mathf.Pow(obstacleDistance, 2))
 				{
-                    GameObject obstaclePole = Instantiate(jumpFish, extraObstacles[randomIndex].transform.position, Quaternion.Euler(0, 0, randomAngle), transform);
-                    Destroy(obstaclePole, 7.5f);
+                    GameObject newJumpFish = Instantiate(jumpFish, extraObstacles[randomIndex].transform.position, Quaternion.Euler(0, 0, randomAngle), transform);
+                    Destroy(newJumpFish, 7.5f);
 				}
 			}
 		}
@@ -251,8 +251,8 @@ public class ObstacleSpawner : MonoBehaviour {
             Vector3 spawnPosition = new Vector3(position.x, position.y, 0);
 
             // spawn
-            GameObject obstaclePole = Instantiate(HoleInIce, spawnPosition, Quaternion.identity);
-            obstaclePole.transform.parent = transform;
+            GameObject hole = Instantiate(HoleInIce, spawnPosition, Quaternion.identity);
+            hole.transform.parent = transform;
 		}	
 	}
 
